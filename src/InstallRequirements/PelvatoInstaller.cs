@@ -8,7 +8,6 @@
 using System;
 using System.IO;
 using Microsoft.Deployment.WindowsInstaller;
-using SetupHelper.Assets;
 using SetupHelper.Forms;
 using SetupHelper.Platform;
 using SetupHelper.Service;

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -218,7 +219,7 @@ namespace SetupHelper.Service.Download
         private static Uri GetDownloadUrl(InstallRequirement installRequirement)
         {
             PathTraversalHelper.ThrowIfContainsVulnerability(installRequirement.RelativeFilePath, nameof(installRequirement.RelativeFilePath));
-            var downloadUrl = $"https://installer-au.example/OfficeInstaller/{installRequirement.RelativeFilePath}";
+            var downloadUrl = $"{ConfigurationManager.AppSettings["DownloadBaseUrl"]}{installRequirement.RelativeFilePath}";
             Log($"GetDownloadUrl returning=>{downloadUrl}");
 
             return new Uri(downloadUrl);

@@ -1,0 +1,9 @@
+namespace SetupHelper.Service
+{
+    public interface IPelvatoWindowsServiceHelper
+    {
+        bool StopWindowsService();
+
+        bool RestartWindowsService();
+    }
+}
