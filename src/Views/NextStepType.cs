@@ -1,0 +1,8 @@
+namespace SetupHelper.Views
+{
+    public enum NextStepType
+    {
+        Cancel,
+        Continue
+    }
+}
