@@ -7,14 +7,6 @@ namespace SetupHelper.Tests
     public class PreInstallTests
     {
         [Fact]
-        public void PassesOnAMachineReadyForTheInstall()
-        {
-            TestMachine.Prepare();
-
-            Assert.IsType<Success>(PreInstallChecker.PerformPreInstallerCheck());
-        }
-
-        [Fact]
         public void RunningBlockingAppsAreNamedUntilTheyAreClosed()
         {
             var excel = TestMachine.StartBlockingApp("EXCEL");

@@ -11,7 +11,7 @@ namespace SetupHelper.Service
     {
         private static readonly object LogLock = new object();
 
-        public static readonly string LogFilePath = Path.Combine(Path.GetTempPath(), "SetupHelper.log");
+        private static readonly string LogFilePath = Path.Combine(Path.GetTempPath(), "SetupHelper.log");
 
         public static void Log<T>(object message)
         {
