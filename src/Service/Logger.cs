@@ -28,14 +28,7 @@ namespace SetupHelper.Service
             var line = $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{source}] {message}{Environment.NewLine}";
             lock (LogLock)
             {
-                try
-                {
-                    File.AppendAllText(LogFilePath, line);
-                }
-                catch (IOException)
-                {
-                    // Logging must never stop the install.
-                }
+                File.AppendAllText(LogFilePath, line);
             }
         }
     }
