@@ -64,6 +64,11 @@ namespace SetupHelper.Tests
             installer.ForceReinstall = true;
             installer.ExecuteInstall(_ => { });
             Assert.EndsWith("REGION=AU REINSTALL=ALL", File.ReadAllText(TestMachine.ArgumentsFile("msiexec.exe")).Trim());
+
+            TestMachine.Script(TestMachine.BinFolder, "msiexec.exe", "exit 1");
+            var failed = installer.ExecuteInstall(_ => { });
+            Assert.False(failed.IsValid);
+            Assert.Contains(installer.InstallerLogPath, failed.ErrorMessage);
         }
     }
 }

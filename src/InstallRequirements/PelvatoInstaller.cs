@@ -176,9 +176,13 @@ namespace SetupHelper.InstallRequirements
             {
                 RandomCodes();
             }
-            // The executable is msiexec.exe and the MSI path travels inside the arguments. The
-            // exit code is discarded, so this always returns Success.
-            ExternalProcessExecutor.Install(InstallationExecutable, progressInfo, AnticipatedMaxInstallTimeInSeconds, reportProgress, null, true);
+            // The executable is msiexec.exe and the MSI path travels inside the arguments. Only
+            // success and the two restart codes (3010, 1641) count as installed.
+            var exitCode = ExternalProcessExecutor.Install(InstallationExecutable, progressInfo, AnticipatedMaxInstallTimeInSeconds, reportProgress, null, true);
+            if (exitCode != 0 && exitCode != 3010 && exitCode != 1641)
+            {
+                return new CheckResult(false, $"Failed to install {ApplicationPlatform.Name}: msiexec exited with code {exitCode}. See {InstallerLogPath}.");
+            }
             return CheckResult.Success;
         }
 
