@@ -21,6 +21,19 @@ namespace SetupHelper.Tests
             Assert.True(requirements.OfType<PelvatoInstaller>().Single().ForceReinstall);
         }
 
+        [Fact]
+        public void TheWebView2CheckLoadsTheBundledLoaderAndNotOneLeftInTemp()
+        {
+            var loader = Path.Combine(Path.GetTempPath(), "WebView2Loader.dll");
+            File.WriteAllText(loader, "left by an earlier run");
+
+            Assert.False(new WebView().IsInstalled());
+
+            var bundled = new MemoryStream();
+            typeof(WebView).Assembly.GetManifestResourceStream("SetupHelper.costura64.WebView2Loader.dll").CopyTo(bundled);
+            Assert.Equal(bundled.ToArray(), File.ReadAllBytes(loader));
+        }
+
         private static void ListRuntimes(string output, string errors = "")
         {
             TestMachine.Script(TestMachine.BinFolder, "dotnet", $"printf '{output}'\nprintf '{errors}' >&2");

@@ -15,6 +15,9 @@ namespace SetupHelper.Service
         [DllImport("kernel32.dll", SetLastError = true)]
         static extern IntPtr LoadLibrary(string dllToLoad);
 
+        // Set once this process has loaded the loader it extracted; the loaded file can't be rewritten.
+        private static bool _loaderLoaded;
+
         private static void LoadWebView2Loader()
         {
             try
@@ -22,9 +25,9 @@ namespace SetupHelper.Service
                 string dllName = "WebView2Loader.dll";
                 string tempPath = Path.Combine(Path.GetTempPath(), dllName);
 
-                if (!File.Exists(tempPath))
+                if (!_loaderLoaded)
                 {
-                    // Extract DLL from embedded resource if not already extracted.
+                    // Extract DLL from embedded resource, replacing any file already in temp, unless this process loaded it.
                     Assembly assembly = Assembly.GetExecutingAssembly();
 
                     // Use the correct Costura prefix based on the process architecture
@@ -53,6 +56,7 @@ namespace SetupHelper.Service
                     int errorCode = Marshal.GetLastWin32Error();
                     throw new Exception($"Failed to load {tempPath}, error code: {errorCode}");
                 }
+                _loaderLoaded = true;
             }
             catch (Exception)
             {
