@@ -79,6 +79,11 @@ namespace SetupHelper
 				Context.LogMessage(ec.Message);
 				return false;
 			}
+			finally
+			{
+				// Closes the connection when the script failed before Close was reached.
+				cn.Dispose();
+			}
 
 			return true;
 		}
@@ -107,12 +112,11 @@ namespace SetupHelper
 						// The target service is running
 						if (controller.Status == ServiceControllerStatus.Running)
 						{
-							// Stop returns without waiting, so the fixed pause stands in for a
-							// status check; if the service needs longer, Start throws and the
-							// outer catch hides it.
+							// Stop returns without waiting, so wait until the service has stopped
+							// before starting it again.
 							controller.Stop();
-							// Give it 5 seconds to stop
-							System.Threading.Thread.Sleep(5000);
+							// Give it a minute to stop
+							controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMinutes(1));
 						}
 
 						// Start the service
