@@ -34,7 +34,7 @@ namespace SetupHelper.Service.Shutdown
                 {
                     var fileWasWritten = true;
                     var startupTimeout = TimeSpan.FromMinutes(3);
-                    var silentInstallerProcess = new ServiceController(PelvatoSilentInstallerIProcessName);
+                    using var silentInstallerProcess = new ServiceController(PelvatoSilentInstallerIProcessName);
 
                     // Refresh and check status
                     silentInstallerProcess.Refresh();
@@ -43,6 +43,11 @@ namespace SetupHelper.Service.Shutdown
                         Logger.Log<string>($"{PelvatoSilentInstallerIProcessName} is not running. Attempting to start it.");
                         try
                         {
+                            if (silentInstallerProcess.Status == ServiceControllerStatus.Stopped)
+                            {
+                                silentInstallerProcess.Start();
+                            }
+
                             // Good enough for service start, give it a timeout to start.
                             silentInstallerProcess.WaitForStatus(ServiceControllerStatus.Running, startupTimeout);
                             Logger.Log<string>($"{PelvatoSilentInstallerIProcessName} started successfully.");
