@@ -11,7 +11,7 @@ namespace SetupHelper.Service.Shutdown
     // Pass error code back to UpdaterApp
     public static class ShutdownWithReasonService
     {
-        private const string PelvatoSilentInstallerIProcessName = "Pelvato-Update-Service";
+        private const string PelvatoUpdateServiceName = "Pelvato-Update-Service";
         private const string UpdaterFolder = @"C:\Program Files\Pelvato\Updater";
         private const string RunLocalBootStrapperFileName = "runLocalBootStrapperResult.txt";
         
@@ -32,56 +32,56 @@ namespace SetupHelper.Service.Shutdown
 
                 try
                 {
-                    var fileWasWritten = true;
+                    var writeResultFile = true;
                     var startupTimeout = TimeSpan.FromMinutes(3);
-                    using var silentInstallerProcess = new ServiceController(PelvatoSilentInstallerIProcessName);
+                    using var updateService = new ServiceController(PelvatoUpdateServiceName);
 
                     // Refresh and check status
-                    silentInstallerProcess.Refresh();
-                    if (silentInstallerProcess.Status != ServiceControllerStatus.Running)
+                    updateService.Refresh();
+                    if (updateService.Status != ServiceControllerStatus.Running)
                     {
-                        Logger.Log<string>($"{PelvatoSilentInstallerIProcessName} is not running. Attempting to start it.");
+                        Logger.Log<string>($"{PelvatoUpdateServiceName} is not running. Attempting to start it.");
                         try
                         {
-                            if (silentInstallerProcess.Status == ServiceControllerStatus.Stopped)
+                            if (updateService.Status == ServiceControllerStatus.Stopped)
                             {
-                                silentInstallerProcess.Start();
+                                updateService.Start();
                             }
 
                             // Good enough for service start, give it a timeout to start.
-                            silentInstallerProcess.WaitForStatus(ServiceControllerStatus.Running, startupTimeout);
-                            Logger.Log<string>($"{PelvatoSilentInstallerIProcessName} started successfully.");
+                            updateService.WaitForStatus(ServiceControllerStatus.Running, startupTimeout);
+                            Logger.Log<string>($"{PelvatoUpdateServiceName} started successfully.");
                         }
                         catch (System.ServiceProcess.TimeoutException timeoutEx)
                         {
                             // Service might take some time to start, try to start it manually.
                             // https://stackoverflow.com/questions/32993120/cant-start-service-maximum-wait-time-exceeded
                             Logger.Log(
-                                $"{PelvatoSilentInstallerIProcessName} didn't start within timeout. Attempting to start it manually.",
+                                $"{PelvatoUpdateServiceName} didn't start within timeout. Attempting to start it manually.",
                                 timeoutEx);
 
                             try
                             {
-                                silentInstallerProcess.Start();
-                                silentInstallerProcess.WaitForStatus(ServiceControllerStatus.Running, startupTimeout);
-                                Logger.Log<string>($"{PelvatoSilentInstallerIProcessName} started successfully after manual start.");
+                                updateService.Start();
+                                updateService.WaitForStatus(ServiceControllerStatus.Running, startupTimeout);
+                                Logger.Log<string>($"{PelvatoUpdateServiceName} started successfully after manual start.");
                             }
                             catch (Exception startEx)
                             {
-                                Logger.Log($"Could not start the {PelvatoSilentInstallerIProcessName}.", startEx);
+                                Logger.Log($"Could not start the {PelvatoUpdateServiceName}.", startEx);
                                 KillPelvatoLauncherProcess();
-                                fileWasWritten = false;
+                                writeResultFile = false;
                             }
                         }
                         catch (Exception startEx)
                         {
-                            Logger.Log($"Could not start the {PelvatoSilentInstallerIProcessName}.", startEx);
+                            Logger.Log($"Could not start the {PelvatoUpdateServiceName}.", startEx);
                             KillPelvatoLauncherProcess();
-                            fileWasWritten = false;
+                            writeResultFile = false;
                         }
                     }
 
-                    if (fileWasWritten)
+                    if (writeResultFile)
                     {
                         File.WriteAllText(resultFile, exitCode.ToString());
                     }
@@ -146,9 +146,9 @@ namespace SetupHelper.Service.Shutdown
                         process.WaitForExit();
                         Logger.Log<string>($"killed process PelvatoLauncher (ID: {process.Id})");
                     }
-                    catch (Exception processDisposeFail)
+                    catch (Exception killEx)
                     {
-                        Logger.Log($"Failed to kill process PelvatoLauncher (ID: {process.Id})", processDisposeFail);
+                        Logger.Log($"Failed to kill process PelvatoLauncher (ID: {process.Id})", killEx);
                     }
                     finally
                     {
