@@ -149,9 +149,8 @@ namespace SetupHelper.InstallRequirements
                     view.Execute();
                     using (Record r = view.Fetch())
                     {
-                        r.GetString(2);
-                        var secondOutput = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
-                        r.SetString("Value", secondOutput);
+                        var productCode = "{" + Guid.NewGuid().ToString().ToUpper() + "}";
+                        r.SetString("Value", productCode);
                         view.Modify(ViewModifyMode.Update, r);
                     }
                 }
@@ -169,7 +168,7 @@ namespace SetupHelper.InstallRequirements
             {
                 extraInstallationArguments = "";
             }
-            var progressInfo = InstallationArguments() + extraInstallationArguments;
+            var arguments = InstallationArguments() + extraInstallationArguments;
             // Must run before msiexec starts, because it rewrites the very file msiexec is about
             // to open.
             if (InstallerService.UseRandomCodes) 
@@ -178,7 +177,7 @@ namespace SetupHelper.InstallRequirements
             }
             // The executable is msiexec.exe and the MSI path travels inside the arguments. Only
             // success and the two restart codes (3010, 1641) count as installed.
-            var exitCode = ExternalProcessExecutor.Install(InstallationExecutable, progressInfo, AnticipatedMaxInstallTimeInSeconds, reportProgress, null, true);
+            var exitCode = ExternalProcessExecutor.Install(InstallationExecutable, arguments, AnticipatedMaxInstallTimeInSeconds, reportProgress, null, true);
             if (exitCode != 0 && exitCode != 3010 && exitCode != 1641)
             {
                 return new CheckResult(false, $"Failed to install {ApplicationPlatform.Name}: msiexec exited with code {exitCode}. See {InstallerLogPath}.");
