@@ -75,7 +75,7 @@ namespace SetupHelper.Service
             {
                 LoadWebView2Loader();
 
-                var t = CoreWebView2Environment.GetAvailableBrowserVersionString(null, null);
+                CoreWebView2Environment.GetAvailableBrowserVersionString(null, null);
 
                 return true; // WebView2 is installed
             }

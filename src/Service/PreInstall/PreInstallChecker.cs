@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
@@ -120,7 +121,7 @@ namespace SetupHelper.Service.PreInstall
         {
             if (blockingProcessesNames == null || blockingProcessesNames.Count == 0)
             {
-                BlockingProcessesNames = global::System.Array.AsReadOnly(new[] {"Unknown"});
+                BlockingProcessesNames = Array.AsReadOnly(new[] {"Unknown"});
                 return;
             }
 
@@ -129,7 +130,7 @@ namespace SetupHelper.Service.PreInstall
 
         public override string ToString()
         {
-            return $"Blocking processes:{(global::System.Environment.NewLine)}{string.Join(global::System.Environment.NewLine, BlockingProcessesNames)}";
+            return $"Blocking processes:{Environment.NewLine}{string.Join(Environment.NewLine, BlockingProcessesNames)}";
         }
     }
 }
