@@ -111,7 +111,7 @@ namespace SetupHelper.InstallRequirements
             {
                 Log(string.Format(
                     "Error during {0} of {1}: {2}",
-                    "IsInstalled", "DotNet10Version", ex
+                    nameof(IsInstalled), nameof(DotNet10Version), ex
                 ));
 
                 // Treated as "not installed" (not as a blocking error).
@@ -199,7 +199,7 @@ namespace SetupHelper.InstallRequirements
 
                 Log(string.Format(
                     "Error during {0} of {1}: {2}",
-                    "ExecuteInstall", "DotNet10Version", ex
+                    nameof(ExecuteInstall), nameof(DotNet10Version), ex
                 ));
             }
 
@@ -248,7 +248,7 @@ namespace SetupHelper.InstallRequirements
             {
                 Log(string.Format(
                     "Error while handling {0} for {1}: {2}",
-                    "OnInstallFailed", "DotNet10Version", ex
+                    nameof(OnInstallFailed), nameof(DotNet10Version), ex
                 ));
             }
         }
@@ -300,7 +300,7 @@ namespace SetupHelper.InstallRequirements
             {
                 Log(string.Format(
                     "{0} failed to determine if .NET {1} is installed.",
-                    "IsInstalledViaListRuntimes",
+                    nameof(IsInstalledViaListRuntimes),
                     minRuntimeVersion.Major
                 ));
                 return false;
@@ -429,7 +429,7 @@ namespace SetupHelper.InstallRequirements
             }
             catch (Exception ex)
             {
-                Log(string.Format("Error during {0}: {1}", "StartWithOutputRedirect", ex));
+                Log(string.Format("Error during {0}: {1}", nameof(StartWithOutputRedirect), ex));
             }
 
             return false;

@@ -63,7 +63,7 @@ namespace SetupHelper.InstallRequirements
             }
             catch (Exception ex)
             {
-                Log(string.Format("Error during {0} of {1}: {2}", "IsInstalled", "DotNetVersion", ex));
+                Log(string.Format("Error during {0} of {1}: {2}", nameof(IsInstalled), nameof(DotNetVersion), ex));
                 return false;
             }
         }
@@ -78,7 +78,7 @@ namespace SetupHelper.InstallRequirements
             }
             catch (Exception ex)
             {
-                Log(string.Format("Error during {0} of {1}: {2}", "ExecuteInstall", "DotNetVersion", ex));
+                Log(string.Format("Error during {0} of {1}: {2}", nameof(ExecuteInstall), nameof(DotNetVersion), ex));
                 return new CheckResult(false, "Failed to install .NET version.");
             }
             return CheckResult.Success;
@@ -113,7 +113,7 @@ namespace SetupHelper.InstallRequirements
             {
                 Log(string.Format(
                     "{0} failed to determine if {1} is installed.",
-                    "IsDotNetRuntimeInstalled",
+                    nameof(IsDotNetRuntimeInstalled),
                     minRuntimeVersion
                 ));
                 return false;
@@ -222,7 +222,7 @@ namespace SetupHelper.InstallRequirements
             }
             catch (Exception ex)
             {
-                string message = string.Format("Error during {0}: {1}", "StartWithOutputRedirect", ex);
+                string message = string.Format("Error during {0}: {1}", nameof(StartWithOutputRedirect), ex);
                 Log(message);
             }
             return false;
